@@ -438,9 +438,7 @@ public class Game : MonoBehaviour
 			{
 				hPos = 0; // x position for row now
 				vPos++;   // increase y position, containers grow towards the bottom
-				// Indexed by slot i, not by row, so the slot count must stay under MAX_COMPONENTS
-				// / 2.
-				activeComponentsInRow[i] = 0; // that row is not active yet
+				activeComponentsInRow[vPos - 1] = 0; // that row is not active yet
 			}
 		}
 		

@@ -621,7 +621,7 @@ public static class Levels  {
         float countRows = 0;
         int rowNum = 5;
         currentComponentCount = 0;
-        currentComponentCount = 0;
+        currentComponentData = new List<ComponentData>();
         for (int i = 0; i < rowNum; )
         {
             currentComponentData.Add(new ComponentData());

@@ -351,6 +351,10 @@ public class MainMenu : MonoBehaviour {
           }
         }
         cheats.EndTouch();
+        buttonTouched = false;
+        loudspeakerTouched = false;
+        heartTouched = false;
+        sliderTouched = false;
       } else {
         //move smoothly to the target screen
         int smoothing = 10;
@@ -500,6 +504,17 @@ public class MainMenu : MonoBehaviour {
     donationButtonAbortText.transform.parent.gameObject.SetActive(false);
     donationButtonOkText.transform.parent.gameObject.SetActive(false);
     Invoke("HideDonationDialog", 4f);
+  }
+
+  /// <summary>
+  /// The OK button of the donation canvas: the unlock in PURCHASE, the donation in DONATION.
+  /// </summary>
+  public void DonationButtonOk() {
+    if(state == State.PURCHASE) {
+      Purchase();
+    } else if(state == State.DONATION) {
+      FindObjectOfType<InAppPurchase>().Donate();
+    }
   }
 
   public void Purchase() {
