@@ -144,7 +144,6 @@ namespace UnityEngine
     {
         internal IEnumerator routine;
         internal int lastFrame;
-        internal bool done;
     }
 
     public class Transform : Component
