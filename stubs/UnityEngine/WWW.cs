@@ -14,7 +14,6 @@ namespace UnityEngine
 
     public class WWW
     {
-        static readonly HttpClient client = new HttpClient();
         readonly Task task;
         public string text { get; private set; } = "";
         public string error { get; private set; }
@@ -29,6 +28,8 @@ namespace UnityEngine
         {
             try
             {
+                // A client for each request, so that it takes the proxy settings of the moment.
+                using var client = new HttpClient();
                 var response = await client.PostAsync(url, new FormUrlEncodedContent(form.fields));
                 text = await response.Content.ReadAsStringAsync();
                 if (!response.IsSuccessStatusCode) error = (int)response.StatusCode + " " + response.ReasonPhrase;
