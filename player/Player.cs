@@ -164,7 +164,7 @@ public static class Player
             s.AppendLine("  " + comp.name + " " + kind + (lit ? " lit " : " ") + At(comp.transform.position));
             foreach (var c in comp.GetAllConnectors().Where(c => c != null))
                 s.AppendLine("    " + (c.isInput ? "in " : "out ") + c.type + " " + At(c.transform.position) + (c.isFree ? " free" : " plugged")
-                    + (c.hardwired ? " fixed" : "") + (c.isActive ? " lit" : ""));
+                    + (c.hardwired ? " fixed to " + c.otherConnector.parentComponent.name : "") + (c.isActive ? " lit" : ""));
         }
     }
 }
