@@ -14,8 +14,8 @@ using UnityEngine.UI;
 /// </summary>
 public static class Player
 {
-    // Frames run after each input command, so that its effect settles (half a second).
-    const int SettleFrames = 30;
+    // Frames run after each input command, so that its effect shows (a third of a second).
+    const int SettleFrames = 20;
 
     public static void Main()
     {

@@ -102,32 +102,24 @@ public class LevelTests
         Assert.NotEmpty(Out(a, 1).wire.GetComponent<MeshFilter>().sharedMesh.vertices);
 
         Assert.Contains("sound: Switch", Tap(s.transform.GetChild(0)));
+        Assert.Equal(s.transform.GetChild(0).position.x + 1, Find<HelpOverlay>().switchArrowTransform.position.x, 3);
         Assert.Equal(4, In(s, 0).type);
         Assert.Equal(5, Out(s, 0).type);
         Drag(Out(Start, 0), In(a, 0));
         Drag(Out(a, 0), In(s, 0));
         Assert.True(Lit(s));
+        Tap(s.transform.GetChild(0));
+        Assert.True(In(s, 0).isFree && Out(a, 0).isFree);
+        Assert.False(Lit(s));
+        Assert.Equal(5, In(s, 0).type);
+
+        Tap(s.transform.GetChild(0));
+        Drag(Out(a, 0), In(s, 0));
         Drag(Out(Start, 1), In(B, 1));
         Drag(Out(B, 0), In(End, 0));
         Drag(Out(s, 0), In(End, 1));
         Run("wait 4");
         Assert.Equal(3, Settings.GetMaxLevel());
-    }
-
-    [Fact]
-    public void TheSwitcherDropsTheCablesOnIt()
-    {
-        using var level2 = new LevelFile(2, TestLevel);
-        Boot(2);
-        OpenLevel(2);
-        Comp a = Component(0), s = Switcher;
-        Tap(s.transform.GetChild(0));
-        Drag(Out(Start, 0), In(a, 0));
-        Drag(Out(a, 0), In(s, 0));
-        Tap(s.transform.GetChild(0));
-        Assert.True(In(s, 0).isFree && Out(a, 0).isFree);
-        Assert.False(Lit(s));
-        Assert.Equal(5, In(s, 0).type);
     }
 
     [Fact]
