@@ -187,6 +187,9 @@ public class LevelTests
         OpenLevel(1);
         Find<GUI>().ShowDonateDialog();
         Assert.Contains("Do you like the game?", Run("wait 1", "show"));
+        Run("press ButtonLeft");
+        Assert.True(Settings.GetDidntLike());
+        Find<GUI>().ShowDonateDialog();
         Assert.Contains("Support us with a small donation?", Run("press ButtonRight", "show"));
         string answer = Run("press ButtonRight", "show");
         Assert.Contains("store: purchase of donate asked", answer);
@@ -242,21 +245,22 @@ public class LevelTests
     [Fact]
     public void ShufflePlaysLevel999AgainAndAgainCountingWins()
     {
-        Boot(81, unlockAll: true);
+        BuyAllLevels();
+        Assert.Equal(100, Settings.GetMaxLevel());
         Run("drag 360 300 360 1000", "wait 2");
         Assert.Equal(999, Find<Game>().GetLevel());
         Find<Game>().Win();
         Run("wait 5");
         Assert.Equal(2, Settings.GetShuffleCount());
         Assert.Equal(999, Find<Game>().GetLevel());
-        Assert.Equal(81, Settings.GetMaxLevel());
+        Assert.Equal(100, Settings.GetMaxLevel());
         Assert.Equal("π 2", Find<HelpOverlay>().levelNumberText.text);
     }
 
     [Fact]
     public void TheLastLevelWaitsForItsExitButtonToRecordTheWin()
     {
-        Boot(100, unlockAll: true);
+        BuyAllLevels();
         OpenLevel(100);
         Find<Game>().Win();
         Run("wait 10");

@@ -62,10 +62,6 @@ public class MenuTests
         Assert.Equal(13, Named("41").layer);
         Assert.Equal("40", Label(40));
         Assert.Equal("locked", Label(42));
-
-        Boot(41, unlockAll: true);
-        Assert.Equal("41", Label(41));
-        Assert.Equal("·", Label(42));
     }
 
     [Fact]
@@ -108,6 +104,7 @@ public class MenuTests
         Run("wait 4");
         Assert.True(Settings.GetUnlockAllLevels());
         Assert.Equal("41", Label(41));
+        Assert.Equal("·", Label(42));
     }
 
     [Fact]

@@ -24,7 +24,7 @@ public static class Play
 <end><in>5</in><in>5</in></end></level>";
 
     // Starts the game on a new player (or with the given progress) and waits for the menu.
-    public static void Boot(int maxLevel = 0, bool unlockAll = false, bool sfxOn = true)
+    public static void Boot(int maxLevel = 0, bool sfxOn = true)
     {
         PlayerPrefs.UseFile(null);
         PlayerPrefs.DeleteAll();
@@ -33,7 +33,6 @@ public static class Play
             PlayerPrefs.SetInt("dataInit", 1);
             PlayerPrefs.SetInt("dataMaxLevels", maxLevel);
             PlayerPrefs.SetInt("dataSFXOn", sfxOn ? 1 : 0);
-            PlayerPrefs.SetInt("dataUnlockAllLevels", unlockAll ? 1 : 0);
         }
         Player.Boot();
         Run("wait 3");
@@ -79,6 +78,21 @@ public static class Play
         string output = Tap(Named("" + level).transform);
         Run("wait 2");
         return output;
+    }
+
+    // Buys the unlock at level 41 (the test approves the purchase), then the cheat raises progress
+    // to level 100.
+    public static void BuyAllLevels()
+    {
+        Boot(41);
+        UnityEngine.Purchasing.TestStore.ApproveNextPurchase();
+        Tap(Named("Slider").transform);
+        Run("wait 1", "drag 600 640 100 640", "drag 600 640 100 640", "wait 1");
+        Tap(Named("41").transform);
+        Run("press DonationOK", "wait 4");
+        string hold = "hold " + At(Named("loudspeakerPlane").transform) + " 1.6";
+        for (int i = 0; i < 5; i++) Run(hold);
+        Run("wait 1");
     }
 
     public static Comp[] Components => UnityEngine.Object.FindObjectsOfType<Comp>();
