@@ -129,7 +129,7 @@ public static class Player
         return "at (" + Math.Round(p.x) + ", " + Math.Round(p.y) + ")";
     }
 
-    static T Field<T>(object o, string name) =>
+    public static T Field<T>(object o, string name) =>
         (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
 
     public static string Show()

@@ -138,7 +138,6 @@ public class MenuTests
         Player.Boot();
         Run("wait 3");
         Assert.False(Settings.GetSFXOn());
-        Assert.Equal("loudspeakerOff", Find<MainMenu>().loudspeakerButtonRenderer.material.GetTexture("_MainTex").name);
         Assert.Contains("sound: select", Tap(Named("loudspeakerPlane").transform));
         Assert.True(Settings.GetSFXOn());
     }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -65,8 +64,7 @@ public static class Play
     public static string Drag(Component from, Component to) => Run("drag " + At(from) + " " + At(to));
     public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
     public static GameObject Named(string name) => GameObject.Find(name);
-    public static T Field<T>(object o, string name) =>
-        (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+    public static T Field<T>(object o, string name) => Player.Field<T>(o, name);
 
     // From the menu's title page: Play, close the notice, turn to the level's set and tap its button.
     public static string OpenLevel(int level)

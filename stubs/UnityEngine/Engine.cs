@@ -210,7 +210,7 @@ namespace UnityEngine
         public static float deltaTime => 1f / 60f;
     }
 
-    public enum KeyCode { None, Escape, S, Space, Return }
+    public enum KeyCode { None, Escape, S }
 
     public static class Input
     {
@@ -231,7 +231,7 @@ namespace UnityEngine
         public static float dpi => 320;
     }
 
-    public enum RuntimePlatform { Android, IPhonePlayer, OSXEditor, OSXPlayer, WindowsEditor, LinuxPlayer }
+    public enum RuntimePlatform { Android, IPhonePlayer, OSXEditor, OSXPlayer }
     public enum SystemLanguage { English, German, Japanese }
 
     public static class Application

@@ -10,13 +10,12 @@ namespace UnityEngine
     {
         public float orthographicSize = 5;
         public float depth;
-        public float nearClipPlane = 0.3f;
         public float aspect => (float)Screen.width / Screen.height;
 
         Vector3 ToWorld(float sx, float sy, float z) =>
             transform.position + transform.rotation * new Vector3((sx / Screen.width * 2 - 1) * orthographicSize * aspect, (sy / Screen.height * 2 - 1) * orthographicSize, z);
 
-        public Ray ScreenPointToRay(Vector3 p) => new Ray(ToWorld(p.x, p.y, nearClipPlane), transform.forward);
+        public Ray ScreenPointToRay(Vector3 p) => new Ray(ToWorld(p.x, p.y, 0.3f), transform.forward);
         public Vector3 ScreenToWorldPoint(Vector3 p) => ToWorld(p.x, p.y, p.z);
 
         public Vector3 WorldToScreenPoint(Vector3 world)
@@ -29,8 +28,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider;
-        public float distance;
-        public Vector3 point;
     }
 
     public abstract class Collider : Behaviour
@@ -92,7 +89,7 @@ namespace UnityEngine
                 if (t >= 0 && t <= maxDistance && t < best)
                 {
                     best = t;
-                    hit = new RaycastHit { collider = c, distance = t, point = ray.origin + ray.direction * t };
+                    hit = new RaycastHit { collider = c };
                 }
             }
             return hit.collider != null;
@@ -111,13 +108,11 @@ namespace UnityEngine
         public Material(Material source) { name = source.name + " (Instance)"; foreach (var p in source.properties) properties[p.Key] = p.Value; }
 
         T Get<T>(string key, T fallback) => properties.TryGetValue(key, out var v) ? (T)v : fallback;
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Color color { set => SetColor("_Color", value); }
         public void SetColor(string key, Color c) => properties[key] = c;
-        public Color GetColor(string key) => Get(key, Color.white);
         public void SetFloat(string key, float f) => properties[key] = f;
         public float GetFloat(string key) => Get(key, 0f);
         public void SetTexture(string key, Texture2D t) => properties[key] = t;
-        public Texture2D GetTexture(string key) => Get<Texture2D>(key, null);
         public void SetTextureOffset(string key, Vector2 v) => properties[key + "_ST_offset"] = v;
         public Vector2 GetTextureScale(string key) => Get(key + "_ST_scale", new Vector2(1, 1));
     }
@@ -170,11 +165,10 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         [NonSerialized] readonly List<float> deaths = new List<float>();
-        public bool isPlaying { get; private set; }
         public int particleCount { get { deaths.RemoveAll(d => d <= Time.time); return deaths.Count; } }
         public void Emit(Vector3 position, Vector3 velocity, float size, float lifetime, Color color) => deaths.Add(Time.time + lifetime);
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Play() { }
+        public void Stop() { }
         public void Clear() => deaths.Clear();
     }
 
