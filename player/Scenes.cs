@@ -286,8 +286,8 @@ public static class Scenes
         cam.AddComponent<AudioListener>().enabled = false;
         var game = cam.AddComponent<Game>();
         var controller = cam.AddComponent<Controller>();
-        WithBox(Quad("StopButton", cam.transform, new Vector3(-1.8f, 3.6f, 0), Mat("stopButton"), 9), new Vector3(0.8f, 0.8f, 0.2f));
-        WithBox(Quad("RevertButton", cam.transform, new Vector3(1.8f, 3.6f, 0), Mat("revertButton"), 9), new Vector3(0.8f, 0.8f, 0.2f));
+        WithBox(Quad("StopButton", cam.transform, new Vector3(-1.8f, 3.6f, -5), Mat("stopButton"), 9), new Vector3(0.8f, 0.8f, 0.2f));
+        WithBox(Quad("RevertButton", cam.transform, new Vector3(1.8f, 3.6f, -5), Mat("revertButton"), 9), new Vector3(0.8f, 0.8f, 0.2f));
         var background = Quad("levelBackground", cam.transform, new Vector3(0, 0, 5), Mat("levelBackground"));
 
         gui.controller = controller;

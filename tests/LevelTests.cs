@@ -139,6 +139,21 @@ public class LevelTests
         Assert.Contains("screen of MainMenu", Run("show"));
     }
 
+    [Theory]
+    [InlineData("StopButton", "Leave this level?")]
+    [InlineData("RevertButton", "Remove all your cables?")]
+    public void StopAndRevertAnswerOverAConnectorScrolledUnderThem(string button, string question)
+    {
+        Boot(2);
+        Random.InitState(2); // a level with a connector under each button once scrolled two rows
+        OpenLevel(2);
+        Run("drag 360 300 360 780", "wait 1");
+        Vector3 at = Player.ScreenPoint(Named(button).transform.position);
+        Assert.Contains(Components.SelectMany(c => c.GetAllConnectors()), x => Vector3.Distance(Player.ScreenPoint(x.transform.position), at) < 50);
+        Assert.DoesNotContain("sound: Plugin", Tap(Named(button).transform));
+        Assert.Contains(question, Run("show"));
+    }
+
     [Fact]
     public void RevertRemovesThePlayersCablesAndKeepsTheFixedOnes()
     {
