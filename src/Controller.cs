@@ -92,7 +92,7 @@ public class Controller : MonoBehaviour
                             // Input other connector from this connector
                             startConnector.UpdateInputs(false, a, a, true);
                             // input from starting connector
-                            startConnector.otherConnector.UpdateInputs(false, a, b, true);
+                            startConnector.otherConnector.UpdateInputs(false, b, b, true);
 
                             // Editing starts from the far end, so the touched end is what gets
                             // dragged away.
@@ -196,7 +196,7 @@ public class Controller : MonoBehaviour
                     // If wiring was aborted, drop line
                     else
                     {
-                        destinationConnector.SetPluggedMaterial(false);
+                        startConnector.SetPluggedMaterial(false);
                         lineManager.DropLine();
                     }
                     helpOverlay.HideDragPositionMarker();

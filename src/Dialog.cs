@@ -22,9 +22,9 @@ public class Dialog : MonoBehaviour {
         Vector3 origin = new Vector3(0, Screen.height, 0) + center;
         while (t < 1)
         {
-            t += Time.deltaTime*2;
+            t = Mathf.Clamp01(t + Time.deltaTime*2);
             // Smootherstep 6t^5 - 15t^4 + 10t^3. The slide takes about 0.5 s from one screen
-            // height above the center. t can pass 1 on the last frame.
+            // height above the center.
             float eased = t * t * t * (t * (6f * t - 15f) + 10f);
             transform.position = (1-eased)*origin + eased*center;
             yield return 0;

@@ -81,21 +81,15 @@ public class GUI : MonoBehaviour
         controller.OpenGUI();
     }
 
-    /// <summary>
-    /// The shared select sound below also plays after the exit and revert cases, so those two play
-    /// it twice.
-    /// </summary>
     public void LeftButtonHandler()
     {
         switch (guiState)
         {
             case GUIState.EXIT_LEVEL_DIALOG:
                 controller.ExitLevel();
-                sound.PlaySFXSelect();
                 break;
             case GUIState.REVERT_LEVEL_DIALOG:
                 controller.RevertLevel();
-                sound.PlaySFXSelect();
                 break;
             case GUIState.RATE_DIALOG:
                 Debug.Log("Rate game");

@@ -82,7 +82,7 @@ public class HelpOverlay : MonoBehaviour
 		else
 		{
 			levelNumberText.text = "π " + Settings.GetShuffleCount();
-			levelShuffleIcon.enabled = false;
+			levelShuffleIcon.enabled = true;
 		}
 		
 		// Reset animation
@@ -184,6 +184,7 @@ public class HelpOverlay : MonoBehaviour
 		
 		// Disable switch arrows
 		showingSwitchArrows = false;
+		switchArrowTransform.position = new Vector3(10, 10, 10);
 	}
 	
 	public void ShowDragPositionMarker(Vector3 pos)

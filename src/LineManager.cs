@@ -64,7 +64,7 @@ public class LineManager : MonoBehaviour {
 		startPoint.z = -.1f;
 		endPoint.z = -.1f;
 		currentStartPoint = startPoint;
-		line[currentLine].LineIsActive(false);
+		line[currentLine].LineIsActive(active);
 		line[currentLine].SetLineWidth(lineWidth[type]);
 
 		Vector3 start = forward ? currentStartPoint : endPoint;
@@ -109,8 +109,9 @@ public class LineManager : MonoBehaviour {
 		for (int i = 0; i < MAX_LINES; i++){
 			if(!line[i].hardwired || force){
 				line[i].Drop();
+				if(lineUsed[i] && !line[i].hardwired)
+					activeCables -= 1;
 				lineUsed[i] = false;
-				activeCables -= 1;
 			}			
 		}
 	}

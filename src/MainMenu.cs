@@ -317,7 +317,7 @@ public class MainMenu : MonoBehaviour {
               StartCoroutine(aux.LoadLevel(level));
             } else if(hitObject.layer == 13 && buttonTouched) {
               ShowPurchaseDialog();
-            } else if(hitObject.name == "loudspeakerPlane") {
+            } else if(hitObject.name == "loudspeakerPlane" && loudspeakerTouched) {
               if(sfxOn) {
                 loudspeakerButtonRenderer.material.SetTexture("_MainTex", loudspeakerTextures[1]);
                 sfxOn = false;
@@ -329,7 +329,7 @@ public class MainMenu : MonoBehaviour {
                 // The click sound plays only after sound was turned on, as confirmation.
                 GetComponent<AudioSource>().PlayOneShot(sfxSelect);
               }
-            } else if(hitObject.name == "heartPlane") {
+            } else if(hitObject.name == "heartPlane" && heartTouched) {
               ShowDonationDialog();
             } else if(hitObject.name == "Slider" && sliderTouched) {
               if(sfxOn) {

@@ -167,6 +167,7 @@ public class LevelTests
         Run("press ButtonLeft");
         Assert.True(In(a, 0).isFree);
         Assert.False(Lit(a));
+        Assert.Equal(0, Find<LineManager>().GetCableCount());
         Assert.False(Out(a, 1).isFree);
         Assert.NotEmpty(Out(a, 1).wire.GetComponent<MeshFilter>().sharedMesh.vertices);
     }
