@@ -329,7 +329,7 @@ public class Comp : MonoBehaviour {
 		
 		c.UpdateInputs(false, wasActive, isActive, true);
 
-		c.wire.Drop();
+		game.lineManager.DropLine(c.wire.GetIndex());
 	}
 
 	public void UpdateInputs(bool pluggedIn, bool otherConnectorIsActive, bool otherConnectorWasActive, bool changeInPlugState)

@@ -110,6 +110,7 @@ public class LevelTests
         Assert.True(Lit(s));
         Tap(s.transform.GetChild(0));
         Assert.True(In(s, 0).isFree && Out(a, 0).isFree);
+        Assert.Equal(1, Find<LineManager>().GetCableCount());
         Assert.False(Lit(s));
         Assert.Equal(5, In(s, 0).type);
 
