@@ -142,7 +142,7 @@ public class Comp : MonoBehaviour {
 			{
 				GetComponent<MeshFilter>().mesh = mesh1x2;
 			}
-			else if(inputCount == 2 & outputCount == 1)
+			else if(inputCount == 2 && outputCount == 1)
 			{
 				GetComponent<MeshFilter>().mesh = mesh2x1;
 			}
@@ -293,8 +293,8 @@ public class Comp : MonoBehaviour {
 			}
 			
 			//invert contacts
-			input[0].GetComponent<Renderer>().GetComponent<MeshFilter>().mesh = plugPrefabs[output[0].preciseType].GetComponent<Renderer>().GetComponent<MeshFilter>().sharedMesh;
-			output[0].GetComponent<Renderer>().GetComponent<MeshFilter>().mesh = plugPrefabs[input[0].preciseType].GetComponent<Renderer>().GetComponent<MeshFilter>().sharedMesh;
+			input[0].GetComponent<MeshFilter>().mesh = plugPrefabs[output[0].preciseType].GetComponent<MeshFilter>().sharedMesh;
+			output[0].GetComponent<MeshFilter>().mesh = plugPrefabs[input[0].preciseType].GetComponent<MeshFilter>().sharedMesh;
 			
 			input[0].transform.localScale = Vector3.zero;
 			output[0].transform.localScale = Vector3.zero;
@@ -482,8 +482,8 @@ public class Comp : MonoBehaviour {
 			switcherTransform.localScale = new Vector3(-1,1,1);
 			switchUp = true;
 
-			input[0].GetComponent<Renderer>().GetComponent<MeshFilter>().mesh = plugPrefabs[output[0].preciseType].GetComponent<Renderer>().GetComponent<MeshFilter>().sharedMesh;
-			output[0].GetComponent<Renderer>().GetComponent<MeshFilter>().mesh = plugPrefabs[input[0].preciseType].GetComponent<Renderer>().GetComponent<MeshFilter>().sharedMesh;
+			input[0].GetComponent<MeshFilter>().mesh = plugPrefabs[output[0].preciseType].GetComponent<MeshFilter>().sharedMesh;
+			output[0].GetComponent<MeshFilter>().mesh = plugPrefabs[input[0].preciseType].GetComponent<MeshFilter>().sharedMesh;
 			
 			int tmpType = input[0].type;
 			int tmpPreType = input[0].preciseType;
@@ -511,7 +511,7 @@ public class Comp : MonoBehaviour {
 		{
 			// The growth speeds up as the value rises. Anything at or above 0.9 snaps to 1 so that
 			// the idle check ends the animation.
-			switcherAnimation += (Time.deltaTime)*(0.1f + switcherAnimation) * 5;
+			switcherAnimation += Time.deltaTime*(0.1f + switcherAnimation) * 5;
 
 			if(switcherAnimation >= 0.9)
 			{

@@ -117,7 +117,7 @@ public class Connector : MonoBehaviour {
 		}
 		else
 		{
-			((SphereCollider)sphereCollider).enabled = false;
+			sphereCollider.enabled = false;
 		}
 		
 		return false;

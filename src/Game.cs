@@ -608,7 +608,7 @@ public class Game : MonoBehaviour
 		activeComponentsInRow[index] = active ? ++activeComponentsInRow[index] : --activeComponentsInRow[index];
 		// The row stays active while any of its components is active, so calls for the same row
 		// must balance.
-		bool rowActive = activeComponentsInRow[index] == 0 ? false : true;
+		bool rowActive = activeComponentsInRow[index] != 0;
 
 		for(int i = 0; i < usedComponents; i++)
 		{

@@ -148,7 +148,7 @@ public class HelpOverlay : MonoBehaviour
 			if(switchArrowAnimation >= 1)
 			{
 				showingSwitchArrows = false;
-				switchArrowTransform.transform.position = new Vector3(10, 10, 10);
+				switchArrowTransform.position = new Vector3(10, 10, 10);
 			}
 		}
 		

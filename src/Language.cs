@@ -23,7 +23,7 @@ public static class Language{
 		}
 		string path = "Languages/" + language;
 		Debug.Log ("Reading language file: " + path);
-		TextAsset textAsset = (TextAsset) Resources.Load(path) as TextAsset;
+		TextAsset textAsset = Resources.Load(path) as TextAsset;
 		int i = 0;
 		if (textAsset != null) {
 			XmlTextReader reader = new XmlTextReader (new StringReader (textAsset.text));

@@ -34,7 +34,7 @@ public static class Levels  {
         string path = "Levels/level" + index;
             currentComponentData = new List<ComponentData>();
 
-        TextAsset xmlText = (TextAsset)Resources.Load(path) as TextAsset;
+        TextAsset xmlText = Resources.Load(path) as TextAsset;
         if (xmlText != null && index != 999)
         {
             Debug.Log("Reading " + path);
@@ -80,7 +80,7 @@ public static class Levels  {
     {
         string path = "Templates/template_" + numInputs + "_" + numOutputs + "_" + templateIndex;
         Debug.Log("------- Reading template " + path);
-        TextAsset xmlText = (TextAsset)Resources.Load(path) as TextAsset;
+        TextAsset xmlText = Resources.Load(path) as TextAsset;
         ReadXML(xmlText, currentComponentData, loadingFurtherTemplates, offset);
         
     }
@@ -104,8 +104,8 @@ public static class Levels  {
             //shuffle
             for (int k = 0; k < 5; k++)
             {
-                int randomIndex1 = Random.Range(firstComponentInRowIndex- countComponentsInRow, firstComponentInRowIndex - 0);
-                int randomIndex2 = Random.Range(firstComponentInRowIndex - countComponentsInRow, firstComponentInRowIndex - 0);
+                int randomIndex1 = Random.Range(firstComponentInRowIndex- countComponentsInRow, firstComponentInRowIndex);
+                int randomIndex2 = Random.Range(firstComponentInRowIndex - countComponentsInRow, firstComponentInRowIndex);
                 ComponentData temp = currentComponentData[randomIndex1];
                 currentComponentData[randomIndex1] = currentComponentData[randomIndex2];
                 currentComponentData[randomIndex2] = temp;
@@ -323,8 +323,8 @@ public static class Levels  {
                     outCount = 0;
                     startComponent = false;
                     endComponent = false;
-                    bool single = reader.GetAttribute("single") == "True" ? true : false;
-                    bool centered = reader.GetAttribute("centered") == "True" ? true : false;
+                    bool single = reader.GetAttribute("single") == "True";
+                    bool centered = reader.GetAttribute("centered") == "True";
                     string rotationValue = reader.GetAttribute("rotation");
                     UpdateRows(single, ref countColumns, ref countRows);
                     dataTarget.Add(new ComponentData(single, false, centered, false, false, countRows));
@@ -344,7 +344,7 @@ public static class Levels  {
                     outCount = 0;
                     startComponent = false;
                     endComponent = false;
-                    bool single = reader.GetAttribute("single") == "True" ? true : false;
+                    bool single = reader.GetAttribute("single") == "True";
                     UpdateRows(single, ref countColumns, ref countRows);
                     dataTarget.Add(new ComponentData(single, true, false, false, false, countRows));
                 }
@@ -355,8 +355,8 @@ public static class Levels  {
                     outCount = 0;
                     startComponent = false;
                     endComponent = false;
-                    bool single = reader.GetAttribute("single") == "True" ? true : false;
-                    bool centered = reader.GetAttribute("centered") == "True" ? true : false;
+                    bool single = reader.GetAttribute("single") == "True";
+                    bool centered = reader.GetAttribute("centered") == "True";
                     UpdateRows(single, ref countColumns, ref countRows);
                     dataTarget.Add(new ComponentData(single, false, centered, true, false, countRows));
                 }
@@ -373,7 +373,7 @@ public static class Levels  {
                 }
                 else if (reader.Name == "in")
                 {
-                    bool main = reader.GetAttribute("main") == "True" ? true : false;
+                    bool main = reader.GetAttribute("main") == "True";
                     int myHardwiredTo = -1;
                     if (reader.GetAttribute("hardwiredto") != null)
                     {
@@ -411,7 +411,7 @@ public static class Levels  {
                 }
                 else if (reader.Name == "out")
                 {
-                    bool main = reader.GetAttribute("main") == "True" ? true : false;
+                    bool main = reader.GetAttribute("main") == "True";
                     int myHardwiredTo = -1;
                     if (reader.GetAttribute("hardwiredto") != null)
                     {
@@ -462,7 +462,7 @@ public static class Levels  {
     {
         XmlWriterSettings settings = new XmlWriterSettings();
         settings.Indent = true;
-        settings.IndentChars = ("  ");
+        settings.IndentChars = "  ";
         settings.NewLineChars = "\r\n";
         settings.NewLineHandling = NewLineHandling.Replace;
         Debug.Log("Save level at " + Application.dataPath);
@@ -626,13 +626,13 @@ public static class Levels  {
         {
             currentComponentData.Add(new ComponentData());
             float remainder = countRows - Mathf.Floor(countRows);
-            currentComponentData[currentComponentCount].switcher = (Random.value < 0.2f && remainder == 0) ? true : false;
-            currentComponentData[currentComponentCount].single = (!currentComponentData[currentComponentCount].switcher && (Random.value > 0.3f || remainder != 0)) ? true : false;
+            currentComponentData[currentComponentCount].switcher = Random.value < 0.2f && remainder == 0;
+            currentComponentData[currentComponentCount].single = !currentComponentData[currentComponentCount].switcher && (Random.value > 0.3f || remainder != 0);
 
             int inputCount = 1;
             int outputCount = 1;
-            currentComponentData[currentComponentCount].empty = (Random.value > 0.1f || currentComponentData[currentComponentCount].switcher) ? false : true;
-            currentComponentData[currentComponentCount].blank = (Random.value > 0.3f || currentComponentData[currentComponentCount].switcher) ? false : true;
+            currentComponentData[currentComponentCount].empty = !(Random.value > 0.1f || currentComponentData[currentComponentCount].switcher);
+            currentComponentData[currentComponentCount].blank = !(Random.value > 0.3f || currentComponentData[currentComponentCount].switcher);
 
             if (currentComponentData[currentComponentCount].empty || currentComponentData[currentComponentCount].blank)
             {

@@ -33,7 +33,6 @@ public class Line : MonoBehaviour {
 		meshFilter = GetComponent<MeshFilter>();	
 		mesh = new Mesh();
 		meshFilter.mesh = mesh;
-		Mesh newMesh = new Mesh();
 
 		GetComponent<Renderer>().material = inactiveMaterial;
 		capStart.GetComponent<Renderer>().material = inactiveMaterial;
@@ -54,7 +53,6 @@ public class Line : MonoBehaviour {
 		colors = new Color[numVertices * 2];
 		uvs = new Vector2[numVertices * 2];
 		triangles = new int[numVertices * 6];
-		colors = new Color[numVertices*2];
 		
 		Vector3[] points = new Vector3[numVertices];
 		Vector3 currentNormal = Vector3.zero;
@@ -103,8 +101,8 @@ public class Line : MonoBehaviour {
 
 			// U counts whole points along the cable, so the texture repeats once per point; V
 			// spans the strip's width.
-			uvs[i * 2] = new Vector2((float) i, 0f);
-			uvs[i * 2 + 1] = new Vector2((float) i, 1f);
+			uvs[i * 2] = new Vector2(i, 0f);
+			uvs[i * 2 + 1] = new Vector2(i, 1f);
         }
 
 		// Each pair of neighbouring point pairs forms a quad made of two triangles. The loop stops

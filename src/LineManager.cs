@@ -124,7 +124,7 @@ public class LineManager : MonoBehaviour {
 	public void SaveConnection (Connector startConnector, Connector destinationConnector, bool hardwired){
 		Connector fromConnector  = startConnector.isInput ? destinationConnector : startConnector;
 		// Activity is taken from the non-input (output) side of the pair.
-		bool isActive = fromConnector.isActive ? true : false;
+		bool isActive = fromConnector.isActive;
 
 		Line l = SaveLine(isActive);
 		destinationConnector.wire = l;

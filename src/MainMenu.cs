@@ -412,7 +412,7 @@ public class MainMenu : MonoBehaviour {
 
     if(donateButtonGlow) {
       // Pulses the glow between 0.2 and 0.7 about every 0.63 seconds.
-      float glow = Mathf.Abs(-Mathf.Sin(Time.time * 5f)) * 0.5f + 0.2f;
+      float glow = Mathf.Abs(Mathf.Sin(Time.time * 5f)) * 0.5f + 0.2f;
       Color glowColor = (1f - glow) * new Color(0.8f, 0.8f, 0f, 0f) + glow * new Color(0f, 0f, 0f, 0f);
       heartButtonRenderer.material.SetColor("_Color", glowColor);
     } else if(!heartTouched) {
