@@ -159,13 +159,13 @@ public class Comp : MonoBehaviour {
 	void CreatePlug(int type, bool isInput, int index, int hardwiredToConnector)
 	{
 		GameObject plug = (GameObject) Instantiate(plugPrefabs[type]);
-		Connector plugGM = plug.GetComponent<Connector>();
-		plugGM.preciseType = type;
+		Connector connector = plug.GetComponent<Connector>();
+		connector.preciseType = type;
 		// Precise types 2 and 3 count as the same connector type for matching; preciseType keeps
 		// the mesh variant.
-		plugGM.type = type==3?2:type;
-		plugGM.isInput = isInput;
-		plugGM.parentComponent = this;
+		connector.type = type==3?2:type;
+		connector.isInput = isInput;
+		connector.parentComponent = this;
 		
 		plug.transform.parent = transform;
 		plug.transform.localEulerAngles = Vector3.zero;
@@ -215,7 +215,7 @@ public class Comp : MonoBehaviour {
 
 			plug.transform.localPosition = new Vector3(xPosition,yPosition,0.01f);
 			
-			input[index] = plugGM;
+			input[index] = connector;
 		}
 		else
 		{
@@ -243,21 +243,21 @@ public class Comp : MonoBehaviour {
 			}
 
 			// Outputs are stored from slot 0 by removing the input offset from the shared index.
-			output[index-inputCount] = plugGM;
+			output[index-inputCount] = connector;
 		}
 
-		plugGM.Init (index, startComponent, endComponent, hardwiredToConnector);
+		connector.Init (index, startComponent, endComponent, hardwiredToConnector);
 
 	}
 
 	void CreateSwitcher()
 	{
-		GameObject switcher = (GameObject) Instantiate(switcherPrefab);
-		switcherTransform = switcher.transform;
+		GameObject switcherObject = (GameObject) Instantiate(switcherPrefab);
+		switcherTransform = switcherObject.transform;
 		switcherTransform.parent = transform;
 		switcherTransform.localEulerAngles = new Vector3(0,0,90);
-		switcher.GetComponent<Renderer>().material = plugMaterial;
-		switcher.transform.localPosition = new Vector3(0.5f,0,0.01f);
+		switcherObject.GetComponent<Renderer>().material = plugMaterial;
+		switcherObject.transform.localPosition = new Vector3(0.5f,0,0.01f);
 	}
 
 
@@ -520,9 +520,9 @@ public class Comp : MonoBehaviour {
 
 			// The scale stays at 0 for the first half, then goes from 0 to 1 as the value moves
 			// from 0.5 to 1.
-			float a = Mathf.Clamp01(switcherAnimation*2-1);
-			input[0].transform.localScale = Vector3.one*a;
-			output[0].transform.localScale = Vector3.one*a;
+			float scale = Mathf.Clamp01(switcherAnimation*2-1);
+			input[0].transform.localScale = Vector3.one*scale;
+			output[0].transform.localScale = Vector3.one*scale;
 		}
 
 	}

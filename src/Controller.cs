@@ -20,7 +20,7 @@ public class Controller : MonoBehaviour
     private bool draggingScreen = false;
     private bool isDraggingInput;
     private bool touchingStopButton;
-    private bool touchingRevertButon;
+    private bool touchingRevertButton;
     private bool touchingSwitcher;
     Vector3 touchStartPosition;
     
@@ -87,12 +87,12 @@ public class Controller : MonoBehaviour
                             // Split in two connections with new connetors                            
                             startConnector.isFree = true;
                             startConnector.otherConnector.isFree = true;
-                            bool a = startConnector.otherConnector.isActive;
-                            bool b = startConnector.isActive;
+                            bool otherConnectorIsActive = startConnector.otherConnector.isActive;
+                            bool connectorIsActive = startConnector.isActive;
                             // Input other connector from this connector
-                            startConnector.UpdateInputs(false, a, a, true);
+                            startConnector.UpdateInputs(false, otherConnectorIsActive, otherConnectorIsActive, true);
                             // input from starting connector
-                            startConnector.otherConnector.UpdateInputs(false, b, b, true);
+                            startConnector.otherConnector.UpdateInputs(false, connectorIsActive, connectorIsActive, true);
 
                             // Editing starts from the far end, so the touched end is what gets
                             // dragged away.
@@ -125,7 +125,7 @@ public class Controller : MonoBehaviour
                         }
                         else if (hit.collider.name == "RevertButton")
                         {
-                            touchingRevertButon = true;
+                            touchingRevertButton = true;
                             lastButtonMaterial = hit.collider.GetComponent<Renderer>().material;
                             lastButtonMaterial.color = new Color(0.5f, 0.5f, 0.4f, 1);
                             sound.PlaySFXSelect();
@@ -202,7 +202,7 @@ public class Controller : MonoBehaviour
                     helpOverlay.HideDragPositionMarker();
                     game.EndDrawWire();
                 }
-                else if (touchingStopButton || touchingRevertButon)
+                else if (touchingStopButton || touchingRevertButton)
                 {
                     RaycastHit hit = new RaycastHit();
                     Ray ray = GetComponent<Camera>().ScreenPointToRay(Input.mousePosition);
@@ -241,7 +241,7 @@ public class Controller : MonoBehaviour
                     // clean state.
                     draggingWire = false;
                 draggingScreen = false;
-                touchingRevertButon = false;
+                touchingRevertButton = false;
                 touchingStopButton = false;
                 touchingSwitcher = false;
 
@@ -313,17 +313,17 @@ public class Controller : MonoBehaviour
         }
         // New destination raycast
         Ray ray = GetComponent<Camera>().ScreenPointToRay(Input.mousePosition);
-        float heightDifferens = startConnector.transform.position.y - ray.origin.y;
+        float heightDifference = startConnector.transform.position.y - ray.origin.y;
         float viewSize = 6.5f;
         float yOforLine = ray.origin.y;
         // The drag reach is limited to 6.5 units above or below the start connector, so the ray
         // origin and line end are clamped into that band.
-        if (heightDifferens > viewSize)
+        if (heightDifference > viewSize)
         {
             yOforLine = startConnector.transform.position.y - viewSize;
             ray.origin = new Vector3(ray.origin.x, yOforLine, ray.origin.z);
         }
-        else if (heightDifferens < -viewSize)
+        else if (heightDifference < -viewSize)
         {
             yOforLine = startConnector.transform.position.y + viewSize;
             ray.origin = new Vector3(ray.origin.x, yOforLine, ray.origin.z);
@@ -409,12 +409,12 @@ public class Controller : MonoBehaviour
             {
                 allConnectors[i].isFree = true;
                 allConnectors[i].otherConnector.isFree = true;
-                bool a = allConnectors[i].otherConnector.isActive;
-                bool b = allConnectors[i].isActive;
+                bool otherConnectorIsActive = allConnectors[i].otherConnector.isActive;
+                bool connectorIsActive = allConnectors[i].isActive;
                 // Input other connector from this connector
-                allConnectors[i].UpdateInputs(false, a, a, true);
+                allConnectors[i].UpdateInputs(false, otherConnectorIsActive, otherConnectorIsActive, true);
                 // input from starting connector
-                allConnectors[i].otherConnector.UpdateInputs(false, b, b, true);
+                allConnectors[i].otherConnector.UpdateInputs(false, connectorIsActive, connectorIsActive, true);
                 helpOverlay.ShowSnapCircles(allConnectors[i]);
                 helpOverlay.ShowSnapCircles(allConnectors[i].otherConnector);
             }

@@ -445,33 +445,33 @@ public class Game : MonoBehaviour
 		// Links
 		for(int comp0 = 0; comp0 < usedComponents; comp0++)
 		{
-			for(int comp0len = 0; comp0len < component[comp0].hardwiredTo.Length; comp0len++)
+			for(int slot0 = 0; slot0 < component[comp0].hardwiredTo.Length; slot0++)
 			{
 				// Positive ids mark hard-wired links; two connectors with equal ids are linked
 				// once, because comp1 starts after comp0.
-				if(component[comp0].hardwiredTo[comp0len] > 0)
+				if(component[comp0].hardwiredTo[slot0] > 0)
 				{
 					// Look for matching links
 					for(int comp1 = comp0+1; comp1 < usedComponents; comp1++)
 					{
-						for(int comp1len = 0; comp1len < component[comp1].hardwiredTo.Length; comp1len++)
+						for(int slot1 = 0; slot1 < component[comp1].hardwiredTo.Length; slot1++)
 						{						
-							if(component[comp0].hardwiredTo[comp0len] == component[comp1].hardwiredTo[comp1len])
+							if(component[comp0].hardwiredTo[slot0] == component[comp1].hardwiredTo[slot1])
 							{
 								// Create a line
 								Connector startConnector;
 								Connector endConnector;
 								
 								// Sort inputs and outputs properly, order can vary
-								if(component[comp0].GetAllConnectors()[comp0len].isInput)
+								if(component[comp0].GetAllConnectors()[slot0].isInput)
 								{
-									startConnector = component[comp0].GetAllConnectors()[comp0len];
-									endConnector = component[comp1].GetAllConnectors()[comp1len];
+									startConnector = component[comp0].GetAllConnectors()[slot0];
+									endConnector = component[comp1].GetAllConnectors()[slot1];
 								}
 								else
 								{
-									startConnector = component[comp1].GetAllConnectors()[comp1len];
-									endConnector = component[comp0].GetAllConnectors()[comp0len];
+									startConnector = component[comp1].GetAllConnectors()[slot1];
+									endConnector = component[comp0].GetAllConnectors()[slot0];
 								}
 								
 								// Let the line manager do it's magic

@@ -47,7 +47,7 @@ public class HelpOverlay : MonoBehaviour
 			markerTransform [i] = arrow.transform;
 			
 			// Parenting
-			float pos = Mathf.PI * 2 * i / HELP_ARROWS;
+			float angle = Mathf.PI * 2 * i / HELP_ARROWS;
 			
 			// Correct angle
 			markerTransform[i].eulerAngles = new Vector3(0, 180, 90 + (360*i)/HELP_ARROWS);
@@ -55,7 +55,7 @@ public class HelpOverlay : MonoBehaviour
 			
 			// Normal position (generic circle)
 			float circleRadius = 0.8f;
-			markerNormalPosition[i] = new Vector3(Mathf.Sin(pos)*circleRadius, Mathf.Cos(pos)*circleRadius, 0);
+			markerNormalPosition[i] = new Vector3(Mathf.Sin(angle)*circleRadius, Mathf.Cos(angle)*circleRadius, 0);
 			markerTransform[i].localPosition = markerNormalPosition[i];
 		}
 	}

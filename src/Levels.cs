@@ -89,7 +89,7 @@ public static class Levels  {
     {
         for (int j = 0; j < countRows + 1; j++)
         {
-            int firstComponentInRowIndex = 0;
+            int rowEndIndex = 0;
             int countComponentsInRow = 0;
             //find last component of the row
             for (int i = 0; i < currentComponentData.Count; i++)
@@ -97,15 +97,15 @@ public static class Levels  {
                 if (currentComponentData[i].row == j)
                 {
                     countComponentsInRow++;
-                    firstComponentInRowIndex = i;
+                    rowEndIndex = i;
                 }
             }
-            firstComponentInRowIndex++;
+            rowEndIndex++;
             //shuffle
             for (int k = 0; k < 5; k++)
             {
-                int randomIndex1 = Random.Range(firstComponentInRowIndex- countComponentsInRow, firstComponentInRowIndex);
-                int randomIndex2 = Random.Range(firstComponentInRowIndex - countComponentsInRow, firstComponentInRowIndex);
+                int randomIndex1 = Random.Range(rowEndIndex - countComponentsInRow, rowEndIndex);
+                int randomIndex2 = Random.Range(rowEndIndex - countComponentsInRow, rowEndIndex);
                 ComponentData temp = currentComponentData[randomIndex1];
                 currentComponentData[randomIndex1] = currentComponentData[randomIndex2];
                 currentComponentData[randomIndex2] = temp;
@@ -295,10 +295,10 @@ public static class Levels  {
         reader.XmlResolver = null;
         while (reader.Read())
         {
-            int num = -1;
-            if (reader.Name == "level" && int.TryParse(reader.GetAttribute("cables"), out num))
+            int cables = -1;
+            if (reader.Name == "level" && int.TryParse(reader.GetAttribute("cables"), out cables))
             {
-                countCableRecommendation += num;
+                countCableRecommendation += cables;
             }
             if (reader.NodeType == XmlNodeType.Element)
             {
@@ -379,18 +379,18 @@ public static class Levels  {
                     {
                         int.TryParse(reader.GetAttribute("hardwiredto"), out myHardwiredTo);
                     }
-                    int j = 0;
-                    int.TryParse(reader.ReadString(), out j);
-                    j = (j + offset) % 6;
+                    int type = 0;
+                    int.TryParse(reader.ReadString(), out type);
+                    type = (type + offset) % 6;
                     if (endComponent)
                     {
-                        currentEndComponentData.types[inCount] = j;
+                        currentEndComponentData.types[inCount] = type;
                         inCount++;
                         currentEndComponentData.inputCount = inCount;
                     }
                     else
                     {
-                        dataTarget[countComponents].types[inCount + outCount] = j;
+                        dataTarget[countComponents].types[inCount + outCount] = type;
                         if (myHardwiredTo > 0) myHardwiredTo += offset * 10;
                         dataTarget[countComponents].hardwiredTo[inCount + outCount] = myHardwiredTo;
                         inCount++;
@@ -404,7 +404,7 @@ public static class Levels  {
                         }
                         else
                         {
-                            moduleInputs[moduleInputCount++] = j;
+                            moduleInputs[moduleInputCount++] = type;
                         }
                         dataTarget[countComponents].isModuleInput = true;
                     }
@@ -417,18 +417,18 @@ public static class Levels  {
                     {
                         int.TryParse(reader.GetAttribute("hardwiredto"), out myHardwiredTo);
                     }
-                    int j = 0;
-                    int.TryParse(reader.ReadString(), out j);
-                    j = (j + offset) % 6;
+                    int type = 0;
+                    int.TryParse(reader.ReadString(), out type);
+                    type = (type + offset) % 6;
                     if (startComponent)
                     {
-                        currentStartComponentData.types[outCount] = j;
+                        currentStartComponentData.types[outCount] = type;
                         outCount++;
                         currentStartComponentData.outputCount = outCount;
                     }
                     else
                     {
-                        dataTarget[countComponents].types[inCount + outCount] = j;
+                        dataTarget[countComponents].types[inCount + outCount] = type;
                         if (myHardwiredTo > 0) myHardwiredTo += offset * 10;
                         dataTarget[countComponents].hardwiredTo[inCount + outCount] = myHardwiredTo;
                         outCount++;
@@ -436,7 +436,7 @@ public static class Levels  {
                     }
                     if (main)
                     {
-                        moduleOutputs[moduleOutputCount++] = j;
+                        moduleOutputs[moduleOutputCount++] = type;
                         dataTarget[countComponents].isModuleOutput = true;
                     }
                 }
