@@ -392,7 +392,7 @@ public class Controller : MonoBehaviour
         // The win target lies 2.5 component sizes below the level bottom, and level 100 uses a
         // fixed y instead.
         targetWinCameraPosition = new Vector3(transform.position.x, (levelBottom - Game.COMPONENT_SIZE*2.5f), transform.position.z);
-        if (game.GetLevel() == 100 )
+        if (game.GetLevel() == Levels.MAX_LEVEL)
         {
             targetWinCameraPosition.y = -25.09f;
         }

@@ -177,7 +177,7 @@ public class Game : MonoBehaviour
 		animationFloat = 1;
 		
 		// See if this is the last level
-		if(level == 100)
+		if(level == Levels.MAX_LEVEL)
 		{
 			lastLevel = true;
 		}
@@ -418,7 +418,7 @@ public class Game : MonoBehaviour
 				component.GetComponent<Comp>().Init(singleWidth, types, hardWiredTo, inputCount, outputCount, false, false, rotation, this, emptyComponent, vPos, switcher);
 				
 				// Randomize special component nodes (in this case initiate switch bits with a random value at start)
-				if(level > 100 && switcher)
+				if(level > Levels.MAX_LEVEL && switcher)
 				{
 					component.GetComponent<Comp>().RandomizeSwitcher();
 				}
@@ -668,7 +668,7 @@ public class Game : MonoBehaviour
 			// Animate the unlocking of a new set and show the set menu
 			aux.UnlockNewSet((int) (level / 20f));
 		}
-		else if(level == 100)
+		else if(level == Levels.MAX_LEVEL)
 		{
 			// Further animating is pointless, WIN effect is gone, don't animate anything
 			aux.LastLevelPlayed();

@@ -381,7 +381,7 @@ public static class Levels  {
                     }
                     int type = 0;
                     int.TryParse(reader.ReadString(), out type);
-                    type = (type + offset) % 6;
+                    type = (type + offset) % TYPES;
                     if (endComponent)
                     {
                         currentEndComponentData.types[inCount] = type;
@@ -419,7 +419,7 @@ public static class Levels  {
                     }
                     int type = 0;
                     int.TryParse(reader.ReadString(), out type);
-                    type = (type + offset) % 6;
+                    type = (type + offset) % TYPES;
                     if (startComponent)
                     {
                         currentStartComponentData.types[outCount] = type;

@@ -396,7 +396,7 @@ public class MainMenu : MonoBehaviour {
 
       for(int i = 0; i < backgroundShadowTransform.Length; i++) {
         // Shadows swing with the page: x=6 gives sin(pi/2)=1, so 90 degrees; x=0 gives none.
-        float shadow = Mathf.Sin(1.5707964f * transform.position.x / screenXDistance);
+        float shadow = Mathf.Sin(Mathf.PI / 2f * transform.position.x / screenXDistance);
         backgroundShadowTransform[i].localEulerAngles = new Vector3(0f, 0f, 90f * shadow);
         backgroundShadowTransform[i].localScale = new Vector3(1.2f + 0.15f * shadow, 1.2f - 0.15f * shadow, 1f);
       }
