@@ -281,33 +281,33 @@ public class Comp : MonoBehaviour {
 
 		}
 
-			//if there are cables plugged in
-			if(!input[0].isFree)
-			{
-				Unplug(input[0]);
-			}
-			
-			if(!output[0].isFree)
-			{
-				Unplug(output[0]);
-			}
-			
-			//invert contacts
-			input[0].GetComponent<MeshFilter>().mesh = plugPrefabs[output[0].preciseType].GetComponent<MeshFilter>().sharedMesh;
-			output[0].GetComponent<MeshFilter>().mesh = plugPrefabs[input[0].preciseType].GetComponent<MeshFilter>().sharedMesh;
-			
-			input[0].transform.localScale = Vector3.zero;
-			output[0].transform.localScale = Vector3.zero;
-			switcherAnimation = 0;
-			
-			int tmpType = input[0].type;
-			int tmpPreType = input[0].preciseType;
-			
-			input[0].type = output[0].type;
-			input[0].preciseType = output[0].preciseType;
-			
-			output[0].type = tmpType;
-			output[0].preciseType = tmpPreType;
+		//if there are cables plugged in
+		if(!input[0].isFree)
+		{
+			Unplug(input[0]);
+		}
+		
+		if(!output[0].isFree)
+		{
+			Unplug(output[0]);
+		}
+		
+		//invert contacts
+		input[0].GetComponent<MeshFilter>().mesh = plugPrefabs[output[0].preciseType].GetComponent<MeshFilter>().sharedMesh;
+		output[0].GetComponent<MeshFilter>().mesh = plugPrefabs[input[0].preciseType].GetComponent<MeshFilter>().sharedMesh;
+		
+		input[0].transform.localScale = Vector3.zero;
+		output[0].transform.localScale = Vector3.zero;
+		switcherAnimation = 0;
+		
+		int tmpType = input[0].type;
+		int tmpPreType = input[0].preciseType;
+		
+		input[0].type = output[0].type;
+		input[0].preciseType = output[0].preciseType;
+		
+		output[0].type = tmpType;
+		output[0].preciseType = tmpPreType;
 
 		return switchUp;
 

@@ -237,9 +237,9 @@ public class Controller : MonoBehaviour
                         sound.PlaySFXSwitch();
                     }
                 }
-                    // All touch flags are cleared on release, so the next press starts from a
-                    // clean state.
-                    draggingWire = false;
+                // All touch flags are cleared on release, so the next press starts from a
+                // clean state.
+                draggingWire = false;
                 draggingScreen = false;
                 touchingRevertButton = false;
                 touchingStopButton = false;
@@ -328,8 +328,8 @@ public class Controller : MonoBehaviour
             yOforLine = startConnector.transform.position.y + viewSize;
             ray.origin = new Vector3(ray.origin.x, yOforLine, ray.origin.z);
         }
-            // Check snapping
-            RaycastHit hit = new RaycastHit();
+        // Check snapping
+        RaycastHit hit = new RaycastHit();
         if (Physics.Raycast(ray, out hit, 99, 1 << 8))
         {
             destinationConnector = hit.collider.GetComponent<Connector>();

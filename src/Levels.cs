@@ -32,7 +32,7 @@ public static class Levels  {
         countColumns = 0f;
         //Load level or create new one
         string path = "Levels/level" + index;
-            currentComponentData = new List<ComponentData>();
+        currentComponentData = new List<ComponentData>();
 
         TextAsset xmlText = Resources.Load(path) as TextAsset;
         if (xmlText != null && index != 999)
