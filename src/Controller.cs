@@ -315,18 +315,18 @@ public class Controller : MonoBehaviour
         Ray ray = GetComponent<Camera>().ScreenPointToRay(Input.mousePosition);
         float heightDifference = startConnector.transform.position.y - ray.origin.y;
         float viewSize = 6.5f;
-        float yOforLine = ray.origin.y;
+        float lineY = ray.origin.y;
         // The drag reach is limited to 6.5 units above or below the start connector, so the ray
         // origin and line end are clamped into that band.
         if (heightDifference > viewSize)
         {
-            yOforLine = startConnector.transform.position.y - viewSize;
-            ray.origin = new Vector3(ray.origin.x, yOforLine, ray.origin.z);
+            lineY = startConnector.transform.position.y - viewSize;
+            ray.origin = new Vector3(ray.origin.x, lineY, ray.origin.z);
         }
         else if (heightDifference < -viewSize)
         {
-            yOforLine = startConnector.transform.position.y + viewSize;
-            ray.origin = new Vector3(ray.origin.x, yOforLine, ray.origin.z);
+            lineY = startConnector.transform.position.y + viewSize;
+            ray.origin = new Vector3(ray.origin.x, lineY, ray.origin.z);
         }
         // Check snapping
         RaycastHit hit = new RaycastHit();
@@ -363,7 +363,7 @@ public class Controller : MonoBehaviour
             // Not valid destination
             // Stop snapping here
             destinationPoint = GetComponent<Camera>().ScreenToWorldPoint(Input.mousePosition) + Vector3.forward;
-            destinationPoint.y = yOforLine;
+            destinationPoint.y = lineY;
             helpOverlay.NoSnapCircle();
             helpOverlay.ShowDragPositionMarker(destinationPoint);
             lineManager.DrawLine(destinationPoint, startConnector.isInput);
@@ -372,7 +372,7 @@ public class Controller : MonoBehaviour
         }
         // Touching no connnector
         destinationPoint = GetComponent<Camera>().ScreenToWorldPoint(Input.mousePosition) + Vector3.forward;
-        destinationPoint.y = yOforLine;
+        destinationPoint.y = lineY;
         helpOverlay.NoSnapCircle();
         helpOverlay.ShowDragPositionMarker(destinationPoint);
         lineManager.DrawLine(destinationPoint, startConnector.isInput);
